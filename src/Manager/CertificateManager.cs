@@ -59,7 +59,7 @@ namespace Easy.OPC.UA.Manager
 
         public void Delete(string certFileName)
         {
-            File.Delete(trustCertPath + "\\" + certFileName);
+            File.Delete(Path.Combine(trustCertPath, certFileName));
         }
     }
 }
