@@ -39,11 +39,20 @@ namespace Easy.OPC.UA
             return configuration;
         }
 
-        public static void Main()
+        /// <summary>
+        /// 建表并用给定配置启动服务
+        /// </summary>
+        public static SampleServer Start(ApplicationConfiguration configuration)
         {
             CreateSchema();
             var server = new SampleServer();
-            server.Start(CreateConfiguration());
+            server.Start(configuration);
+            return server;
+        }
+
+        public static void Main()
+        {
+            var server = Start(CreateConfiguration());
             Console.WriteLine("按回车键停止服务 (Press Enter to stop)");
             Console.ReadLine();
             server.Stop();

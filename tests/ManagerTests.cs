@@ -66,20 +66,16 @@ namespace Easy.OPC.UA.Tests
             string oldPassword = builder.Password;
             builder.Password = "new key";
             SugarDao.ChangePassword("new key");
-            try
+            using (var connection = new SQLiteConnection(builder.ConnectionString))
             {
-                Assert.Throws<SQLiteException>(() => new UserManager().GetUsers());
-                using (var connection = new SQLiteConnection(builder.ConnectionString))
+                connection.Open();
+                try
                 {
-                    connection.Open();
+                    Assert.Throws<SQLiteException>(() => new UserManager().GetUsers());
                     new SQLiteCommand("SELECT count(*) FROM \"user\"", connection).ExecuteScalar();
                 }
-            }
-            finally
-            {
-                using (var connection = new SQLiteConnection(builder.ConnectionString))
+                finally
                 {
-                    connection.Open();
                     connection.ChangePassword(oldPassword);
                 }
             }

@@ -17,19 +17,10 @@ namespace Easy.OPC.UA.Tests
         private static string LogText() =>
             File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "log", DateTime.Now.ToString("yyyy-MM-dd") + ".log"));
 
-        /// <summary>Starts the server the way Program.Main does.</summary>
-        private static SampleServer Start(ApplicationConfiguration configuration)
-        {
-            Program.CreateSchema();
-            var server = new SampleServer();
-            server.Start(configuration);
-            return server;
-        }
-
         [Fact]
         public void StartsAndStopsWithLogLines()
         {
-            var server = Start(Program.CreateConfiguration());
+            var server = Program.Start(Program.CreateConfiguration());
             server.Stop();
 
             Assert.True(File.Exists(Path.Combine(AppContext.BaseDirectory, "ua.db")));
@@ -46,7 +37,7 @@ namespace Easy.OPC.UA.Tests
         [Fact]
         public void UserNameLoginChecksPasswordAgainstDatabase()
         {
-            var sessions = Start(Program.CreateConfiguration()).CurrentInstance.SessionManager;
+            var sessions = Program.Start(Program.CreateConfiguration()).CurrentInstance.SessionManager;
             string name = "user" + Guid.NewGuid().ToString("N");
             new UserManager().Add(new User { Name = name, Password = "secret", Created = DateTime.Now });
 
@@ -87,7 +78,7 @@ namespace Easy.OPC.UA.Tests
         public void X509LoginNeedsTrustedSigningCertificate()
         {
             var configuration = Program.CreateConfiguration();
-            var sessions = Start(configuration).CurrentInstance.SessionManager;
+            var sessions = Program.Start(configuration).CurrentInstance.SessionManager;
             var trusted = Certificate("CN=trusted" + Guid.NewGuid().ToString("N"), X509KeyUsageFlags.DigitalSignature);
             var noSigning = Certificate("CN=nosigning", X509KeyUsageFlags.KeyEncipherment);
             Trust(configuration, trusted);

@@ -42,7 +42,7 @@ namespace SQLiteSugar
             var key = KeyOf(typeof(T));
             var columns = typeof(T).GetProperties().Where(p => !(isIdentity && p == key)).ToList();
             Execute($"INSERT INTO {TableOf(typeof(T))} ({string.Join(", ", columns.Select(c => Quote(c.Name)))}) VALUES ({string.Join(", ", columns.Select(c => "@" + c.Name))})",
-                columns.Select(c => new SQLiteParameter("@" + c.Name, c.GetValue(entity))).ToArray());
+                Parameters(entity, columns));
             return m_connection.LastInsertRowId;
         }
 
@@ -51,7 +51,7 @@ namespace SQLiteSugar
             var key = KeyOf(typeof(T));
             var columns = typeof(T).GetProperties().Where(p => p != key);
             return Execute($"UPDATE {TableOf(typeof(T))} SET {string.Join(", ", columns.Select(c => Quote(c.Name) + " = @" + c.Name))} WHERE {Quote(key.Name)} = @{key.Name}",
-                typeof(T).GetProperties().Select(c => new SQLiteParameter("@" + c.Name, c.GetValue(entity))).ToArray());
+                Parameters(entity, typeof(T).GetProperties()));
         }
 
         /// <summary>Updates by primary key when the key has a value and its row exists, else inserts.</summary>
@@ -79,6 +79,9 @@ namespace SQLiteSugar
         {
             using (var command = Command(sql, parameters)) return command.ExecuteNonQuery();
         }
+
+        private static SQLiteParameter[] Parameters<T>(T entity, IEnumerable<PropertyInfo> columns) =>
+            columns.Select(c => new SQLiteParameter("@" + c.Name, c.GetValue(entity))).ToArray();
 
         internal static string Quote(string name) => "\"" + name + "\"";
 
