@@ -26,6 +26,7 @@ namespace Easy.OPC.UA.Tests
 
             Assert.Equal(2, mgr.GetUsers().Count(u => u.Name == a || u.Name == b));
             var found = mgr.GetUser(a, "pa");
+            Assert.NotEqual("pa", found.Password);
             Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 9), found.Created);
             Assert.Equal("first", mgr.GetUser(found.Id).Mark);
             Assert.Null(mgr.GetUser(a, "pb"));
@@ -35,6 +36,11 @@ namespace Easy.OPC.UA.Tests
             found.Mark = "changed";
             mgr.Update(found);
             Assert.Equal("changed", mgr.GetUser(found.Id).Mark);
+            Assert.True(mgr.Validate(new User { Name = a, Password = "pa" }));
+            found.Password = "pc";
+            mgr.Update(found);
+            Assert.NotEqual("pc", mgr.GetUser(found.Id).Password);
+            Assert.True(mgr.Validate(new User { Name = a, Password = "pc" }));
             mgr.Delete(found);
             Assert.Null(mgr.GetUser(found.Id));
             Assert.NotNull(mgr.GetUser(b, "pb"));
@@ -64,20 +70,19 @@ namespace Easy.OPC.UA.Tests
         {
             var builder = new SQLiteConnectionStringBuilder(SugarDao.ConnectionString);
             string oldPassword = builder.Password;
-            builder.Password = "new key";
             SugarDao.ChangePassword("new key");
-            using (var connection = new SQLiteConnection(builder.ConnectionString))
+            try
             {
-                connection.Open();
-                try
+                Assert.NotNull(new UserManager().GetUsers());
+                using (var connection = new SQLiteConnection(builder.ConnectionString))
                 {
-                    Assert.Throws<SQLiteException>(() => new UserManager().GetUsers());
-                    new SQLiteCommand("SELECT count(*) FROM \"user\"", connection).ExecuteScalar();
+                    connection.Open();
+                    Assert.Throws<SQLiteException>(() => new SQLiteCommand("SELECT count(*) FROM \"user\"", connection).ExecuteScalar());
                 }
-                finally
-                {
-                    connection.ChangePassword(oldPassword);
-                }
+            }
+            finally
+            {
+                SugarDao.ChangePassword(oldPassword);
             }
             Assert.NotNull(new UserManager().GetUsers());
         }

@@ -7,7 +7,9 @@ namespace Easy.OPC.UA.Dao
     public class SugarDao
     {
 
-        public static string ConnectionString => "DataSource=" + AppDomain.CurrentDomain.BaseDirectory + @"ua.db"+ ";Password=YOUR_DB_PASSWORD";
+        private static string password = "YOUR_DB_PASSWORD";
+
+        public static string ConnectionString => "DataSource=" + AppDomain.CurrentDomain.BaseDirectory + @"ua.db"+ ";Password=" + password;
 
 
         private SugarDao()
@@ -47,6 +49,7 @@ namespace Easy.OPC.UA.Dao
                 throw new Exception("无法连接到数据库!" + ex.Message);
             }
             connection.ChangePassword(newPassword);
+            password = newPassword;
             connection.Close();
         }
 

@@ -3,6 +3,9 @@ using Easy.OPC.UA.Entity;
 using SQLiteSugar;
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace Easy.OPC.UA.Manager
 {
@@ -22,7 +25,7 @@ namespace Easy.OPC.UA.Manager
             }
             using (var db = SugarDao.GetInstance())
             {
-                var u = db.Queryable<User>().Where(s => s.Name == user.Name).Where(s=>s.Password==user.Password).FirstOrDefault();
+                var u = db.Queryable<User>().Where(s => s.Name == user.Name).ToList().FirstOrDefault(s => VerifyPassword(user.Password, s.Password));
                 if (u == null) return false;
                 return true;
             }
@@ -32,7 +35,7 @@ namespace Easy.OPC.UA.Manager
         {
             using (var db = SugarDao.GetInstance())
             {
-                var u = db.Queryable<User>().Where(s => s.Name == userName).Where(s => s.Password == password).FirstOrDefault();
+                var u = db.Queryable<User>().Where(s => s.Name == userName).ToList().FirstOrDefault(s => VerifyPassword(password, s.Password));
                 return u;
             }
         }
@@ -60,6 +63,7 @@ namespace Easy.OPC.UA.Manager
             {
                 throw new ArgumentNullException("user");
             }
+            user.Password = HashPassword(user.Password);
             using (var db = SugarDao.GetInstance())
             {
                var u= db.Insert(user,true);                
@@ -74,6 +78,8 @@ namespace Easy.OPC.UA.Manager
             }
             using (var db = SugarDao.GetInstance())
             {
+               var stored = db.Queryable<User>().Where(s => s.Id == u.Id).FirstOrDefault();
+               if (stored == null || stored.Password != u.Password) u.Password = HashPassword(u.Password);
                db.Update(u);                  
             }
         }
@@ -88,6 +94,25 @@ namespace Easy.OPC.UA.Manager
             {
                 db.Delete(u);
             }
+        }
+
+        /// <summary>
+        ///  加盐哈希密码 (PBKDF2), 存为 "盐:哈希"
+        /// </summary>
+        private static string HashPassword(string password, byte[] salt = null)
+        {
+            if (password == null) return null;
+            salt = salt ?? RandomNumberGenerator.GetBytes(16);
+            byte[] hash = Rfc2898DeriveBytes.Pbkdf2(password, salt, 100000, HashAlgorithmName.SHA256, 32);
+            return Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(hash);
+        }
+
+        private static bool VerifyPassword(string password, string stored)
+        {
+            byte[] salt = new byte[16];
+            if (password == null || stored == null || stored.IndexOf(':') != 24
+                || !Convert.TryFromBase64String(stored.Substring(0, 24), salt, out int length) || length != 16) return false;
+            return CryptographicOperations.FixedTimeEquals(Encoding.ASCII.GetBytes(HashPassword(password, salt)), Encoding.ASCII.GetBytes(stored));
         }
     }
 }
