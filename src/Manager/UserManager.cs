@@ -110,8 +110,7 @@ namespace Easy.OPC.UA.Manager
         private static bool VerifyPassword(string password, string stored)
         {
             byte[] salt = new byte[16];
-            if (password == null || stored == null || stored.IndexOf(':') != 24
-                || !Convert.TryFromBase64String(stored.Substring(0, 24), salt, out int length) || length != 16) return false;
+            if (password == null || stored == null || !Convert.TryFromBase64String(stored.Split(':')[0], salt, out int length) || length != 16) return false;
             return CryptographicOperations.FixedTimeEquals(Encoding.ASCII.GetBytes(HashPassword(password, salt)), Encoding.ASCII.GetBytes(stored));
         }
     }
