@@ -26,14 +26,14 @@ namespace Easy.OPC.UA.Common
         public Msg()
             : this("", MsgType.Error) { }
 
-        public Msg(string t, MsgType p)
-            : this(DateTime.Now, t, p) { }
+        public Msg(string text, MsgType type)
+            : this(DateTime.Now, text, type) { }
 
-        public Msg(DateTime dt, string t, MsgType p)
+        public Msg(DateTime datetime, string text, MsgType type)
         {
-            this.datetime = dt;
-            this.type = p;
-            this.text = t;
+            this.datetime = datetime;
+            this.type = type;
+            this.text = text;
         }
 
         public DateTime Datetime
