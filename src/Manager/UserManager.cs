@@ -35,16 +35,14 @@ namespace Easy.OPC.UA.Manager
         {
             using (var db = SugarDao.GetInstance())
             {
-                var u = db.Queryable<User>().Where(s => s.Name == userName).ToList().FirstOrDefault(s => VerifyPassword(password, s.Password));
-                return u;
+                return db.Queryable<User>().Where(s => s.Name == userName).ToList().FirstOrDefault(s => VerifyPassword(password, s.Password));
             }
         }
         public User GetUser(int id)
         {
             using (var db = SugarDao.GetInstance())
             {
-                var u = db.Queryable<User>().Where(s => s.Id == id).FirstOrDefault();
-                return u;
+                return db.Queryable<User>().Where(s => s.Id == id).FirstOrDefault();
             }
         }
 
@@ -52,8 +50,7 @@ namespace Easy.OPC.UA.Manager
         {
             using (var db = SugarDao.GetInstance())
             {
-                var u = db.Queryable<User>().ToList();
-                return u;
+                return db.Queryable<User>().ToList();
             }
         }
 
@@ -66,33 +63,33 @@ namespace Easy.OPC.UA.Manager
             user.Password = HashPassword(user.Password);
             using (var db = SugarDao.GetInstance())
             {
-               var u= db.Insert(user,true);                
+               db.Insert(user,true);                
             }
         }
 
-        public void Update(User u)
+        public void Update(User user)
         {
-            if (u == null)
+            if (user == null)
             {
                 throw new ArgumentNullException("user");
             }
             using (var db = SugarDao.GetInstance())
             {
-               var stored = db.Queryable<User>().Where(s => s.Id == u.Id).FirstOrDefault();
-               if (stored == null || stored.Password != u.Password) u.Password = HashPassword(u.Password);
-               db.Update(u);                  
+               var stored = db.Queryable<User>().Where(s => s.Id == user.Id).FirstOrDefault();
+               if (stored == null || stored.Password != user.Password) user.Password = HashPassword(user.Password);
+               db.Update(user);                  
             }
         }
 
-        public void Delete(User u)
+        public void Delete(User user)
         {
-            if (u == null)
+            if (user == null)
             {
                 throw new ArgumentNullException("user");
             }
             using (var db = SugarDao.GetInstance())
             {
-                db.Delete(u);
+                db.Delete(user);
             }
         }
 
