@@ -23,7 +23,7 @@ namespace Easy.OPC.UA.Manager
 
         public IList<EasyOPCX509Certificate> GetCertificates()
         {
-            IList<EasyOPCX509Certificate> listNames = new List<EasyOPCX509Certificate>();
+            IList<EasyOPCX509Certificate> certificates = new List<EasyOPCX509Certificate>();
 
             if (!Directory.Exists(trustCertPath))
             {
@@ -37,10 +37,10 @@ namespace Easy.OPC.UA.Manager
                 if (f.Name.LastIndexOf(".der") != -1)
                 {
                     EasyOPCX509Certificate cert = new EasyOPCX509Certificate(f);                    
-                    listNames.Add(cert);
+                    certificates.Add(cert);
                 }
             }
-            return listNames;
+            return certificates;
         }
 
         /// <summary>
